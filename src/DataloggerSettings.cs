@@ -778,12 +778,12 @@ namespace Zalvalor
             description += (IsMultiuse ? "M" : "S");
 
             string buried = "";
-            if (SerialNumber != 0)
+            if (SerialNumber > 9)
             {
                 UInt16 buriedbyte = 0;
                 // The second decimal digit of the serial number is taken; bit 1 of that digit
-                // marks a buried model, so digits 2, 3, 6 and 7 add ".B". A one-digit serial fails
-                // in Substring and throws.
+                // marks a buried model, so digits 2, 3, 6 and 7 add ".B". A one-digit serial has
+                // no second digit and is not buried.
                 UInt16.TryParse(SerialNumber.ToString().Substring(1, 1), out buriedbyte);
                 bool isBuried = ((buriedbyte & 0x02) >> 1) == 1;
                 if (isBuried)

@@ -183,6 +183,7 @@ namespace Zalvalor
         [Theory]
         [InlineData(12345678u, false, "T8K_EXT", "IPST8.B-X")]
         [InlineData(11111111u, true, "T_LCD", "IPMT8-D")]
+        [InlineData(7u, false, "T16K_EXT", "IPST16-X")]
         [InlineData(12345678u, false, "T8K_DRYICE", "IPST8.ICE")]
         [InlineData(12345678u, true, "H_LCD", "IPM")]
         public void ModelLabel(UInt32 serialNumber, Boolean isMultiuse, String deviceType, String expected)
