@@ -198,7 +198,7 @@ namespace Zalvalor
         public UInt16 MeasuresNumber
         {
             get { return _measuresNumber; }
-            set { _measuresNumber = value; NotifyPropertyChanged(); }
+            set { _measuresNumber = value; NotifyPropertyChanged(); NotifyPropertyChanged("TripDuration"); }
         }
 
         public UInt32 SerialNumber
