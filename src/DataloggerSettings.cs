@@ -478,20 +478,18 @@ namespace Zalvalor
             _firstRowBytes = new byte[15];
             _secondRowBytes = new byte[15];
 
-            // The literal offsets 3 and 18 must match iFIRST_ROW and iSECOND_ROW.
-            Array.Copy(ByteBuffer, 3, _firstRowBytes, 0, 15);
-            Array.Copy(ByteBuffer, 18, _secondRowBytes, 0, 15);
+            Array.Copy(ByteBuffer, iFIRST_ROW, _firstRowBytes, 0, 15);
+            Array.Copy(ByteBuffer, iSECOND_ROW, _secondRowBytes, 0, 15);
 
             // The comment setters trim the text, so the blank padding added when writing is
             // removed again.
             CommentFirstRow = Encoding.ASCII.GetString(_firstRowBytes);
             CommentSecondRow = Encoding.ASCII.GetString(_secondRowBytes);
 
-            // The literal offsets 58, 56, 54 and 52 must match the iCHART_HHx..iCHART_LLx indexes.
-            Int16 alarmHHx = BitConverter.ToInt16(ByteBuffer, 58);
-            Int16 alarmHx = BitConverter.ToInt16(ByteBuffer, 56);
-            Int16 alarmLx = BitConverter.ToInt16(ByteBuffer, 54);
-            Int16 alarmLLx = BitConverter.ToInt16(ByteBuffer, 52);
+            Int16 alarmHHx = BitConverter.ToInt16(ByteBuffer, iCHART_HHx);
+            Int16 alarmHx = BitConverter.ToInt16(ByteBuffer, iCHART_Hx);
+            Int16 alarmLx = BitConverter.ToInt16(ByteBuffer, iCHART_Lx);
+            Int16 alarmLLx = BitConverter.ToInt16(ByteBuffer, iCHART_LLx);
 
             // Old approach, no decimals allowed
             Byte alarmHH = ByteBuffer[iCHART_HH];
@@ -527,22 +525,22 @@ namespace Zalvalor
             }
           
             // If the firmware supports the new format -> overwrite alarms (use extended alarm!!)
-            if (alarmHHx != unchecked((short)0x8000) && ApplyExtendedAlarms)
+            if (alarmHHx != ALARMx_DISABLED && ApplyExtendedAlarms)
             {
                 AlarmHH.SetPoint = alarmHHx / 10.0f;
             }
 
-            if (alarmHx != unchecked((short)0x8000) && ApplyExtendedAlarms)
+            if (alarmHx != ALARMx_DISABLED && ApplyExtendedAlarms)
             {
                 AlarmH.SetPoint = alarmHx / 10.0f;
             }
 
-            if (alarmLx != unchecked((short)0x8000) && ApplyExtendedAlarms)
+            if (alarmLx != ALARMx_DISABLED && ApplyExtendedAlarms)
             {
                 AlarmL.SetPoint = alarmLx / 10.0f;
             }
 
-            if (alarmLLx != unchecked((short)0x8000) && ApplyExtendedAlarms)
+            if (alarmLLx != ALARMx_DISABLED && ApplyExtendedAlarms)
             {
                 AlarmLL.SetPoint = alarmLLx / 10.0f;
             }
@@ -558,7 +556,7 @@ namespace Zalvalor
             TempMU = (TempMU)ByteBuffer[iFAHRENHEIT];
             NoPdf = (ByteBuffer[iNOPDF] == 1);
             // The offset is signed minutes; -180 gives a TimeSpan of -3:00.
-            Int16 tzOffsetMinutes = BitConverter.ToInt16(ByteBuffer, 60);
+            Int16 tzOffsetMinutes = BitConverter.ToInt16(ByteBuffer, iTZOFFSET);
             TZOffset = new TimeSpan(0, tzOffsetMinutes, 0);
 
             DeviceDescription = GetDeviceDescription();
