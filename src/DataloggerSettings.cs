@@ -387,18 +387,18 @@ namespace Zalvalor
                 // bytes; characters outside ASCII are written as '?'.
                 _firstRowBytes = Encoding.ASCII.GetBytes(FirstRow);
                 for (UInt32 bindex = 0; bindex < 15; bindex++)
-                    actions[iFIRST_ROW + bindex] = Convert.ToByte(_firstRowBytes[bindex]);
+                    actions[iFIRST_ROW + bindex] = _firstRowBytes[bindex];
 
                 _secondRowBytes = Encoding.ASCII.GetBytes(SecondRow);
                 for (UInt32 bindex = 0; bindex < 15; bindex++)
-                    actions[iSECOND_ROW + bindex] = Convert.ToByte(_secondRowBytes[bindex]);
+                    actions[iSECOND_ROW + bindex] = _secondRowBytes[bindex];
 
                 // Every alarm slot is first written as disabled so that only enabled alarms
                 // overwrite it below; a disabled alarm never keeps an older value.
-                actions[iCHART_HH] = BitConverter.GetBytes(ALARM_DISABLED)[0];
-                actions[iCHART_H] = BitConverter.GetBytes(ALARM_DISABLED)[0];
-                actions[iCHART_L] = BitConverter.GetBytes(ALARM_DISABLED)[0];
-                actions[iCHART_LL] = BitConverter.GetBytes(ALARM_DISABLED)[0];
+                actions[iCHART_HH] = ALARM_DISABLED;
+                actions[iCHART_H] = ALARM_DISABLED;
+                actions[iCHART_L] = ALARM_DISABLED;
+                actions[iCHART_LL] = ALARM_DISABLED;
 
                 // The extended slots hold the set point in tenths of a degree as a 2-byte value;
                 // 0x8000 marks the slot as disabled.
